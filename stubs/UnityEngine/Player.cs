@@ -1,0 +1,144 @@
+// Stand-in for Unity's player and for the person in front of it: runs frames, shows the screen as
+// text and delivers clicks, typing, slider sets, key presses and drags. Run is a line-per-command
+// console over these, for the example program; tests call the same members directly.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+namespace StandIn
+{
+    public static class Player
+    {
+        public const float FrameTime = 1 / 60f;
+
+        public static void Frame(float deltaTime = FrameTime) { Engine.Frame(deltaTime); }
+
+        /// <summary>Runs frames until the given seconds of game time have passed.</summary>
+        public static void Wait(float seconds)
+        {
+            for (int i = (int)Math.Ceiling(seconds / FrameTime - 0.001); i > 0; i--) Frame();
+        }
+
+        /// <summary>Runs a frame, then frames until no web request is pending.</summary>
+        public static void Settle()
+        {
+            Frame();
+            while (UnityWebRequest.Pending)
+            {
+                UnityWebRequest.WaitForAny();
+                Frame();
+            }
+        }
+
+        /// <summary>Destroys every object in the scene, so the next test starts from an empty one.</summary>
+        public static void Clear()
+        {
+            foreach (GameObject root in Engine.roots.ToArray()) UnityEngine.Object.DestroyImmediate(root);
+            Engine.destroyQueue.Clear();
+        }
+
+        static IEnumerable<(GameObject go, string path, int depth)> Active()
+        {
+            List<(GameObject, string, int)> all = new List<(GameObject, string, int)>();
+            void Add(GameObject go, string path, int depth)
+            {
+                if (!go.activeInHierarchy) return;
+                all.Add((go, path, depth));
+                foreach (Transform child in go.transform.children) Add(child.gameObject, path + "/" + child.name, depth + 1);
+            }
+            foreach (GameObject root in Engine.roots) Add(root, root.name, 0);
+            return all;
+        }
+
+        /// <summary>The first active object whose name, or the end of whose path, is the given one.</summary>
+        public static GameObject Find(string nameOrPath)
+        {
+            foreach ((GameObject go, string path, int _) in Active())
+                if (go.name == nameOrPath || path.EndsWith("/" + nameOrPath)) return go;
+            return null;
+        }
+
+        static T Control<T>(string name) where T : Selectable
+        {
+            GameObject go = Find(name) ?? throw new ArgumentException("no active object " + name);
+            T control = go.GetComponent<T>() ?? throw new ArgumentException(name + " is no " + typeof(T).Name);
+            if (!control.interactable || !control.enabled) throw new InvalidOperationException(name + " is not interactable");
+            control.Select();
+            return control;
+        }
+
+        /// <summary>Every active object, indented by depth, with what a player would see on it.</summary>
+        public static string Screen()
+        {
+            StringBuilder screen = new StringBuilder();
+            GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            foreach ((GameObject go, string _, int depth) in Active())
+            {
+                screen.Append(new string(' ', depth * 2)).Append(go.name);
+                foreach (Component c in go.components)
+                {
+                    string disabled = c is Selectable s && !s.interactable ? " disabled" : "";
+                    if (c is Text text) screen.Append(" \"").Append(text.text).Append('"');
+                    else if (c is Button) screen.Append(" [button" + disabled + "]");
+                    else if (c is Toggle toggle) screen.Append(toggle.isOn ? " [x" : " [ ").Append(disabled + "]");
+                    else if (c is Slider slider) screen.Append(" [slider " + slider.value + disabled + "]");
+                }
+                if (selected == go) screen.Append(" <");
+                screen.AppendLine();
+            }
+            return screen.ToString();
+        }
+
+        /// <summary>Selects the control, then presses a Button or flips a Toggle.</summary>
+        public static void Click(string name)
+        {
+            Selectable control = Control<Selectable>(name);
+            if (control is Button button) button.onClick.Invoke();
+            else if (control is Toggle toggle) toggle.isOn = !toggle.isOn;
+        }
+
+        public static void Set(string name, float value) { Control<Slider>(name).value = value; }
+
+        /// <summary>Reads commands from input until it ends or says quit, settling after each.</summary>
+        public static void Run(TextReader input, TextWriter output, IDictionary<string, Action<string[]>> commands = null)
+        {
+            output.Write("> ");
+            for (string line = input.ReadLine(); line != null && line.Trim() != "quit"; line = input.ReadLine())
+            {
+                string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                try
+                {
+                    if (words.Length > 0) Command(words, output, commands);
+                    Settle();
+                }
+                catch (Exception e)
+                {
+                    output.WriteLine("error: " + e.Message);
+                }
+                output.Write("> ");
+            }
+        }
+
+        static void Command(string[] words, TextWriter output, IDictionary<string, Action<string[]>> commands)
+        {
+            switch (words[0])
+            {
+                case "screen": output.Write(Screen()); break;
+                case "click": Click(words[1]); break;
+                case "set": Set(words[1], float.Parse(words[2])); break;
+                case "wait": Wait(float.Parse(words[1])); break;
+                default:
+                    if (commands == null || !commands.TryGetValue(words[0], out Action<string[]> command))
+                        throw new ArgumentException("unknown command " + words[0]);
+                    command(words);
+                    break;
+            }
+        }
+    }
+}

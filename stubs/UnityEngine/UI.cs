@@ -1,0 +1,172 @@
+// Stand-in for Unity's UnityEvents, EventSystem and uGUI components (Graphic, Text, RawImage,
+// Selectable, Button, Toggle, Slider, Canvas). Values and events only; no layout or drawing.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public abstract class UnityEventBase { }
+
+    public abstract class UnityEventBase<TAction> : UnityEventBase
+    {
+        readonly List<TAction> listeners = new List<TAction>();
+
+        public void AddListener(TAction call) { listeners.Add(call); }
+        public void RemoveListener(TAction call) { listeners.RemoveAll(l => l.Equals(call)); }
+        public void RemoveAllListeners() { listeners.Clear(); }
+
+        /// <summary>Listeners run in the order they were added; one added or removed meanwhile waits for the next Invoke.</summary>
+        protected IEnumerable<TAction> Listeners() { return listeners.ToArray(); }
+    }
+
+    public class UnityEvent : UnityEventBase<UnityAction>
+    {
+        public void Invoke() { foreach (UnityAction call in Listeners()) call(); }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase<UnityAction<T0>>
+    {
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Listeners()) call(arg0); }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        GameObject selected;
+
+        public static EventSystem current { get; set; }
+
+        public GameObject currentSelectedGameObject { get { return selected; } }
+
+        public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
+
+        void OnEnable() { if (current == null) current = this; }
+
+        void OnDisable() { if (current == this) current = null; }
+    }
+}
+
+namespace UnityEngine
+{
+    public class Canvas : Behaviour
+    {
+        [SerializeField] float m_ScaleFactor = 1;
+
+        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
+
+        public static void ForceUpdateCanvases() { }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : UIBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+
+        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+    }
+
+    public class RawImage : Graphic
+    {
+        [SerializeField] Texture m_Texture;
+
+        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
+    }
+
+    public class Text : Graphic
+    {
+        [SerializeField] string m_Text = "";
+        [SerializeField] Font m_Font;
+
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        public Font font { get { return m_Font; } set { m_Font = value; } }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        [SerializeField] bool m_Interactable = true;
+        [SerializeField] Graphic m_TargetGraphic;
+
+        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
+        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+
+        public virtual void Select()
+        {
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
+        }
+
+        /// <summary>The next active Selectable in hierarchy order; null after the last.</summary>
+        public Selectable FindSelectableOnDown() { return Neighbour(1); }
+
+        public Selectable FindSelectableOnUp() { return Neighbour(-1); }
+
+        Selectable Neighbour(int step)
+        {
+            List<Selectable> all = Engine.All<Selectable>().FindAll(s => s.enabled);
+            int index = all.IndexOf(this) + step;
+            return all.Contains(this) && index >= 0 && index < all.Count ? all[index] : null;
+        }
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : Events.UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : Events.UnityEvent<bool> { }
+
+        public Graphic graphic;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        [SerializeField] bool m_IsOn;
+
+        public bool isOn
+        {
+            get { return m_IsOn; }
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        public class SliderEvent : Events.UnityEvent<float> { }
+
+        [SerializeField] float m_MinValue = 0;
+        [SerializeField] float m_MaxValue = 1;
+        [SerializeField] float m_Value;
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public float value
+        {
+            get { return m_Value; }
+            set
+            {
+                float clamped = System.Math.Max(m_MinValue, System.Math.Min(m_MaxValue, value));
+                if (m_Value == clamped) return;
+                m_Value = clamped;
+                onValueChanged.Invoke(clamped);
+            }
+        }
+    }
+}
