@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 
@@ -36,11 +37,13 @@ namespace StandIn
             }
         }
 
-        /// <summary>Destroys every object in the scene, so the next test starts from an empty one.</summary>
+        /// <summary>Destroys every object in the scene and forgets loaded assets, so the next test starts afresh.</summary>
         public static void Clear()
         {
             foreach (GameObject root in Engine.roots.ToArray()) UnityEngine.Object.DestroyImmediate(root);
             Engine.destroyQueue.Clear();
+            Resources.cache.Clear();
+            InputActionAsset.enabledAssets.Clear();
         }
 
         static IEnumerable<(GameObject go, string path, int depth)> Active()
@@ -85,6 +88,8 @@ namespace StandIn
                 {
                     string disabled = c is Selectable s && !s.interactable ? " disabled" : "";
                     if (c is Text text) screen.Append(" \"").Append(text.text).Append('"');
+                    else if (c is InputField field)
+                        screen.Append(" [input \"" + (field.contentType == InputField.ContentType.Password ? new string('*', field.text.Length) : field.text) + "\"" + disabled + "]");
                     else if (c is Button) screen.Append(" [button" + disabled + "]");
                     else if (c is Toggle toggle) screen.Append(toggle.isOn ? " [x" : " [ ").Append(disabled + "]");
                     else if (c is Slider slider) screen.Append(" [slider " + slider.value + disabled + "]");
@@ -104,6 +109,27 @@ namespace StandIn
         }
 
         public static void Set(string name, float value) { Control<Slider>(name).value = value; }
+
+        /// <summary>Selects the field and replaces its text character by character through onValidateInput, then ends the edit.</summary>
+        public static void Type(string name, string text)
+        {
+            InputField field = Control<InputField>(name);
+            field.text = "";
+            foreach (char c in text)
+            {
+                char added = field.onValidateInput != null ? field.onValidateInput(field.text, field.text.Length, c) : c;
+                if (added != '\0') field.text += added;
+            }
+            field.onEndEdit.Invoke(field.text);
+        }
+
+        /// <summary>Presses a key ("enter", "escape") through the bindings of every enabled input action asset.</summary>
+        public static void Key(string key)
+        {
+            foreach (InputActionAsset asset in InputActionAsset.enabledAssets.ToArray())
+                foreach (InputAction action in asset.actions)
+                    if (action.bindings.Any(b => string.Equals(b, "<Keyboard>/" + key, StringComparison.OrdinalIgnoreCase))) action.Perform();
+        }
 
         /// <summary>Reads commands from input until it ends or says quit, settling after each.</summary>
         public static void Run(TextReader input, TextWriter output, IDictionary<string, Action<string[]>> commands = null)
@@ -132,6 +158,8 @@ namespace StandIn
                 case "screen": output.Write(Screen()); break;
                 case "click": Click(words[1]); break;
                 case "set": Set(words[1], float.Parse(words[2])); break;
+                case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
+                case "key": Key(words[1]); break;
                 case "wait": Wait(float.Parse(words[1])); break;
                 default:
                     if (commands == null || !commands.TryGetValue(words[0], out Action<string[]> command))

@@ -3,8 +3,10 @@
 // are JSON in this stand-in's own plain format:
 //   prefab: {"name": "Root", "active": true, "components": {"Full.Type.Name": {"field": value}}, "children": [ ...objects ]}
 //   asset:  {"Full.Type.Name": {"field": value}}
-// A field holding a GameObject or Component names a path inside the prefab ("" is the root, "a/b" a
-// descendant); a field holding any other asset names a Resources path; other fields are JSON values.
+// A field holding a GameObject or Component names a path inside the prefab: "a/b" below the object
+// whose component holds the field ("" is that object), "/a/b" below the prefab's root. A field holding
+// any other asset names a Resources path; other fields are JSON values. .inputactions files are read
+// as the Input System reads them.
 // A loaded prefab stays out of the scene: only Instantiate puts a copy in it.
 using System;
 using System.Collections.Generic;
@@ -18,7 +20,7 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
         internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions
         {
@@ -29,6 +31,17 @@ namespace UnityEngine
         public static Object Load(string path) { return Load<Object>(path); }
 
         public static T Load<T>(string path) where T : Object { return LoadAny(path) as T; }
+
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            string key = "builtin:" + path;
+            if (!cache.TryGetValue(key, out Object asset))
+            {
+                cache[key] = asset = (Object)Activator.CreateInstance(typeof(T), true);
+                asset.name = Path.GetFileNameWithoutExtension(path);
+            }
+            return asset as T;
+        }
 
         static Object LoadAny(string path)
         {
@@ -54,13 +67,15 @@ namespace UnityEngine
                 case ".prefab":
                     List<(Component, JsonElement)> pending = new List<(Component, JsonElement)>();
                     GameObject root = Build(JsonDocument.Parse(text).RootElement, pending);
-                    foreach ((Component component, JsonElement fields) in pending) SetFields(component, fields, root);
+                    foreach ((Component component, JsonElement fields) in pending) SetFields(component, fields, component.gameObject, root);
                     return root;
                 case ".asset":
                     JsonProperty entry = JsonDocument.Parse(text).RootElement.EnumerateObject().First();
                     Object asset = (Object)Activator.CreateInstance(FindType(entry.Name), true);
-                    SetFields(asset, entry.Value, null);
+                    SetFields(asset, entry.Value, null, null);
                     return asset;
+                case ".inputactions":
+                    return InputSystem.InputActionAsset.FromJson(text);
                 default:
                     throw new NotSupportedException("Resources stand-in cannot read " + file);
             }
@@ -100,24 +115,24 @@ namespace UnityEngine
             return go;
         }
 
-        static void SetFields(Object target, JsonElement fields, GameObject root)
+        static void SetFields(Object target, JsonElement fields, GameObject owner, GameObject root)
         {
             FieldInfo[] known = Engine.SerializedFields(target.GetType());
             foreach (JsonProperty entry in fields.EnumerateObject())
             {
                 FieldInfo field = known.FirstOrDefault(f => f.Name == entry.Name)
                     ?? throw new MissingFieldException(target.GetType().FullName, entry.Name);
-                field.SetValue(target, Value(entry.Value, field.FieldType, root));
+                field.SetValue(target, Value(entry.Value, field.FieldType, owner, root));
             }
         }
 
-        static object Value(JsonElement json, Type type, GameObject root)
+        static object Value(JsonElement json, Type type, GameObject owner, GameObject root)
         {
             if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
             {
                 JsonElement[] items = json.EnumerateArray().ToArray();
                 Array array = Array.CreateInstance(type.GetElementType(), items.Length);
-                for (int i = 0; i < items.Length; i++) array.SetValue(Value(items[i], type.GetElementType(), root), i);
+                for (int i = 0; i < items.Length; i++) array.SetValue(Value(items[i], type.GetElementType(), owner, root), i);
                 return array;
             }
             if (!typeof(Object).IsAssignableFrom(type)) return JsonSerializer.Deserialize(json.GetRawText(), type, Json);
@@ -125,7 +140,9 @@ namespace UnityEngine
             string path = json.GetString();
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                Transform found = path == "" ? root.transform : root.transform.Find(path);
+                Transform start = path.StartsWith("/") ? root.transform : owner.transform;
+                path = path.TrimStart('/');
+                Transform found = path == "" ? start : start.Find(path);
                 if (found == null) throw new ArgumentException("No object at " + path + " in prefab " + root.name);
                 return type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(type);
             }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's value types and small engine classes: Vector2, Vector3, Color, Rect, Mathf,
 // Time, Debug, Application (OpenURL prints the URL, as the host's browser would get it), Screen,
-// Camera, Texture2D, Sprite, Font, AudioSource, Canvas and PlayerPrefs (in memory).
+// Camera, Texture2D, Font, AudioSource and PlayerPrefs (in memory).
 using System;
 using System.Collections.Generic;
 
@@ -119,6 +119,12 @@ namespace UnityEngine
     }
 
     public class Font : Object { }
+
+    public class Camera : Behaviour
+    {
+        /// <summary>The first enabled camera in the scene (no tags here), or null.</summary>
+        public static Camera main { get { return Engine.All<Camera>().Find(c => c.enabled); } }
+    }
 
     public class AudioSource : Behaviour
     {

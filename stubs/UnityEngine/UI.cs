@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEvents, EventSystem and uGUI components (Graphic, Text, RawImage,
-// Selectable, Button, Toggle, Slider, Canvas). Values and events only; no layout or drawing.
+// Selectable, Button, Toggle, Slider, InputField, Canvas). Values and events only; no layout or
+// drawing, so LayoutRebuilder has nothing to do.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -151,7 +152,7 @@ namespace UnityEngine.UI
     {
         public class SliderEvent : Events.UnityEvent<float> { }
 
-        [SerializeField] float m_MinValue = 0;
+        [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1;
         [SerializeField] float m_Value;
 
@@ -168,5 +169,45 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(clamped);
             }
         }
+    }
+
+    public class InputField : Selectable
+    {
+        public enum ContentType { Standard, Password }
+
+        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+
+        public class OnChangeEvent : Events.UnityEvent<string> { }
+
+        public class SubmitEvent : Events.UnityEvent<string> { }
+
+        [SerializeField] string m_Text = "";
+        [SerializeField] ContentType m_ContentType;
+
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        /// <summary>Asked for each typed character; '\0' drops it.</summary>
+        public OnValidateInput onValidateInput { get; set; }
+        public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; } }
+
+        public string text
+        {
+            get { return m_Text; }
+            set
+            {
+                if (m_Text == (value ?? "")) return;
+                m_Text = value ?? "";
+                onValueChanged.Invoke(m_Text);
+            }
+        }
+
+        public void ForceLabelUpdate() { }
+        public void ActivateInputField() { }
+        public void DeactivateInputField() { }
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 }
