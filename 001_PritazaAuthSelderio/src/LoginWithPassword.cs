@@ -1,4 +1,3 @@
-using API;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -1,9 +1,7 @@
-using Pritaza.Serialize;
 using UnityEngine;
 using UnityEngine.Networking;
 using System;
 
-using Pritaza.HttpRequest;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;

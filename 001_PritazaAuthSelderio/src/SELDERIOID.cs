@@ -129,7 +129,7 @@ public class SELDERIOID : MonoBehaviour
         // The asset must exist under a Resources folder with this exact name, or actions is null
         // and the Enable call below throws.
         PlayerInput.actions = Resources.Load<InputActionAsset>("SelderioIdInputAction");
-        PlayerInput.notificationBehavior = PlayerNotifications.InvokeCallbacks;
+        PlayerInput.notificationBehavior = PlayerNotifications.InvokeCSharpEvents;
         PlayerInput.camera = Camera.main;
         PlayerInput.actions.Enable();
     }
@@ -182,6 +182,7 @@ public class SELDERIOID : MonoBehaviour
         {
             LoginResult login = GetCurrentUserLogin();
             cb(login);
+            selderioidInstance.LoginWithOTPMenu.Close();
             Destroy(GetInstance().gameObject);
         }
     }
@@ -222,6 +223,7 @@ public class SELDERIOID : MonoBehaviour
         {
             LoginResult login = GetCurrentUserLogin();
             cb(login);
+            selderioidInstance.RegisterMenu.Close();
             Destroy(GetInstance().gameObject);
         }
     }
