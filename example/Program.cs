@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Pritaza;
+using Pritaza.Auth.Selderio;
 using Pritaza.UIToolkit.Setting;
 using StandIn;
 using UnityEngine;
@@ -25,6 +26,7 @@ static class Program
         AddTweens(canvas);
         AddOpenUrl();
         AddPubSub(canvas);
+        AddSignIn();
         commands["panel"] = w => Console.WriteLine("panel settings: " + Settings.Instance.PanelSettings.name);
         Console.WriteLine("Commands: screen, click NAME, set NAME VALUE, wait SECONDS, quit, " + string.Join(", ", commands.Keys) + " (see README.md)");
         Player.Run(Console.In, Console.Out, commands);
@@ -105,6 +107,24 @@ static class Program
         Text muteText = Make("MuteText", canvas, typeof(Text)).GetComponent<Text>();
         muteText.text = "sound on";
         mute.Subscribe(on => muteText.text = on ? "muted" : "sound on");
+    }
+
+    // 001: the sign-in server stand-in listens at API.BaseUrl and knows app id "test"; its mail is printed.
+    static void AddSignIn()
+    {
+        SignInServer server = new SignInServer(API.BaseUrl, new[] { "test" });
+        server.Start();
+        Action<SELDERIOID.LoginResult> print = r => Console.WriteLine("login result: status {0}, email {1}, token {2}, expires {3:u}",
+            r.status, r.email ?? "-", r.accessToken != null ? "yes" : "no", r.expiresIn);
+        commands["login"] = w => SELDERIOID.Login(w[1], print);
+        commands["register"] = w => SELDERIOID.Register(w[1], print);
+        commands["logout"] = w => SELDERIOID.Logout();
+        commands["loggedin"] = w => Console.WriteLine(SELDERIOID.IsLoggedIn() ? "logged in" : "not logged in");
+        commands["server"] = w =>
+        {
+            if (w[1] == "stop") server.Stop();
+            else server.Start();
+        };
     }
 }
 
