@@ -93,6 +93,9 @@ namespace StandIn
                     else if (c is Button) screen.Append(" [button" + disabled + "]");
                     else if (c is Toggle toggle) screen.Append(toggle.isOn ? " [x" : " [ ").Append(disabled + "]");
                     else if (c is Slider slider) screen.Append(" [slider " + slider.value + disabled + "]");
+                    else if (c is Image image)
+                        screen.Append(" [image " + (image.sprite != null ? image.sprite.name : "none")
+                            + (go.transform is RectTransform rect ? " x=" + Math.Round(rect.anchoredPosition.x) : "") + "]");
                 }
                 if (selected == go) screen.Append(" <");
                 screen.AppendLine();
@@ -131,6 +134,22 @@ namespace StandIn
                     if (action.bindings.Any(b => string.Equals(b, "<Keyboard>/" + key, StringComparison.OrdinalIgnoreCase))) action.Perform();
         }
 
+        /// <summary>A pointer drag of dx units along x: begin, ten moves, end, to the handlers on the object or its parents.</summary>
+        public static void Drag(string name, float dx)
+        {
+            GameObject go = Find(name) ?? throw new ArgumentException("no active object " + name);
+            PointerEventData pointer = new PointerEventData(EventSystem.current) { position = Vector2.zero };
+            go.GetComponentInParent<IBeginDragHandler>()?.OnBeginDrag(pointer);
+            for (int i = 0; i < 10; i++)
+            {
+                pointer.delta = new Vector2(dx / 10, 0);
+                pointer.position = pointer.position + pointer.delta;
+                go.GetComponentInParent<IDragHandler>()?.OnDrag(pointer);
+            }
+            pointer.delta = Vector2.zero;
+            go.GetComponentInParent<IEndDragHandler>()?.OnEndDrag(pointer);
+        }
+
         /// <summary>Reads commands from input until it ends or says quit, settling after each.</summary>
         public static void Run(TextReader input, TextWriter output, IDictionary<string, Action<string[]>> commands = null)
         {
@@ -160,6 +179,7 @@ namespace StandIn
                 case "set": Set(words[1], float.Parse(words[2])); break;
                 case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
                 case "key": Key(words[1]); break;
+                case "drag": Drag(words[1], float.Parse(words[2])); break;
                 case "wait": Wait(float.Parse(words[1])); break;
                 default:
                     if (commands == null || !commands.TryGetValue(words[0], out Action<string[]> command))

@@ -1,6 +1,7 @@
 // Stand-in for Unity's value types and small engine classes: Vector2, Vector3, Color, Rect, Mathf,
 // Time, Debug, Application (OpenURL prints the URL, as the host's browser would get it), Screen,
-// Camera, Texture2D, Font, AudioSource and PlayerPrefs (in memory).
+// Camera, Texture2D (LoadImage reads a PNG's or JPEG's size, no pixels), Sprite, Font, AudioSource
+// and PlayerPrefs (in memory).
 using System;
 using System.Collections.Generic;
 
@@ -72,6 +73,7 @@ namespace UnityEngine
         public static float Exp(float power) { return (float)Math.Exp(power); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
+        public static float Min(float a, float b) { return Math.Min(a, b); }
         public static float Clamp01(float value) { return Math.Max(0f, Math.Min(1f, value)); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
@@ -116,6 +118,39 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        /// <summary>Takes the size from a PNG or JPEG header; false for other data.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            int Word(int at) { return data[at] << 8 | data[at + 1]; }
+            if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+            {
+                width = Word(16) << 16 | Word(18);
+                height = Word(20) << 16 | Word(22);
+                return true;
+            }
+            // A JPEG's segments follow its FF D8 start; a start-of-frame one (C0-CF but C4, C8, CC) holds the size.
+            for (int at = 2; data.Length > 1 && data[0] == 0xFF && data[1] == 0xD8 && at + 9 < data.Length; at += 2 + Word(at + 2))
+            {
+                int marker = data[at + 1];
+                if (data[at] != 0xFF) return false;
+                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                {
+                    height = Word(at + 5);
+                    width = Word(at + 7);
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
     }
 
     public class Font : Object { }

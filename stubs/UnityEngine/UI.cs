@@ -1,6 +1,6 @@
-// Stand-in for Unity's UnityEvents, EventSystem and uGUI components (Graphic, Text, RawImage,
-// Selectable, Button, Toggle, Slider, InputField, Canvas). Values and events only; no layout or
-// drawing, so LayoutRebuilder has nothing to do.
+// Stand-in for Unity's UnityEvents, EventSystem with pointer drags, and uGUI components (Graphic,
+// Text, Image, RawImage, Selectable, Button, Toggle with ToggleGroup, Slider, InputField, Canvas).
+// Values and events only; no layout or drawing, so LayoutRebuilder has nothing to do.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -56,6 +56,18 @@ namespace UnityEngine.EventSystems
 
         void OnDisable() { if (current == this) current = null; }
     }
+
+    public class PointerEventData
+    {
+        public PointerEventData(EventSystem eventSystem) { }
+
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+    }
+
+    public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
 }
 
 namespace UnityEngine
@@ -77,6 +89,13 @@ namespace UnityEngine.UI
         [SerializeField] Color m_Color = Color.white;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+    }
+
+    public class Image : Graphic
+    {
+        [SerializeField] Sprite m_Sprite;
+
+        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
     }
 
     public class RawImage : Graphic
@@ -135,17 +154,31 @@ namespace UnityEngine.UI
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
         [SerializeField] bool m_IsOn;
+        [SerializeField] ToggleGroup m_Group;
 
+        public ToggleGroup group { get { return m_Group; } set { m_Group = value; } }
+
+        /// <summary>In a group, switching on turns the others off first, and the last one on stays on unless the group allows none.</summary>
         public bool isOn
         {
             get { return m_IsOn; }
             set
             {
                 if (m_IsOn == value) return;
+                List<Toggle> others = m_Group == null ? new List<Toggle>() : Engine.All<Toggle>().FindAll(t => t != this && t.m_Group == m_Group);
+                if (!value && m_Group != null && !m_Group.allowSwitchOff && !others.Exists(t => t.isOn)) return;
                 m_IsOn = value;
+                if (value) foreach (Toggle other in others) other.isOn = false;
                 onValueChanged.Invoke(value);
             }
         }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [SerializeField] bool m_AllowSwitchOff;
+
+        public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
     }
 
     public class Slider : Selectable
