@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Pritaza;
@@ -27,6 +28,7 @@ static class Program
         AddOpenUrl();
         AddPubSub(canvas);
         AddSignIn();
+        AddNotices();
         commands["panel"] = w => Console.WriteLine("panel settings: " + Settings.Instance.PanelSettings.name);
         Console.WriteLine("Commands: screen, click NAME, set NAME VALUE, wait SECONDS, quit, " + string.Join(", ", commands.Keys) + " (see README.md)");
         Player.Run(Console.In, Console.Out, commands);
@@ -125,6 +127,15 @@ static class Program
             if (w[1] == "stop") server.Stop();
             else server.Start();
         };
+    }
+
+    // 004: a notice list from a path or URL, then its pop-up for a locale; NoticeReady's count is printed.
+    static void AddNotices()
+    {
+        Notice.Notify.NoticeReady.Subscribe(count => Console.WriteLine("NoticeReady: " + count));
+        commands["notice"] = w => Notice.Setup(w[1].Contains("://") ? w[1] : new Uri(Path.GetFullPath(w[1])).AbsoluteUri,
+            () => Console.WriteLine("notices ready: " + string.Join(", ", Notice.GetPagesName())));
+        commands["notices"] = w => Notice.Show(w[1], (string error) => Console.WriteLine(error ?? "notice pop-up opened"), w.Length > 2 ? F(w[2]) : 16 / 9f);
     }
 }
 
