@@ -115,7 +115,14 @@ static class Program
     static void AddSignIn()
     {
         SignInServer server = new SignInServer(API.BaseUrl, new[] { "test" });
-        server.Start();
+        try
+        {
+            server.Start();
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("The sign-in server stand-in could not start at " + API.BaseUrl + ": " + e.Message);
+        }
         Action<SELDERIOID.LoginResult> print = r => Console.WriteLine("login result: status {0}, email {1}, token {2}, expires {3:u}",
             r.status, r.email ?? "-", r.accessToken != null ? "yes" : "no", r.expiresIn);
         commands["login"] = w => SELDERIOID.Login(w[1], print);

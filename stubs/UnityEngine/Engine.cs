@@ -217,7 +217,6 @@ namespace UnityEngine
         {
             frame++;
             Time.deltaTime = deltaTime;
-            Time.time += deltaTime;
             phase = 1;
             Networking.UnityWebRequest.Dispatch();
             List<MonoBehaviour> behaviours = All<MonoBehaviour>();

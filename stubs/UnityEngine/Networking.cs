@@ -25,10 +25,7 @@ namespace UnityEngine.Networking
         public string text { get { return data == null ? null : Encoding.UTF8.GetString(data); } }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -48,8 +45,6 @@ namespace UnityEngine.Networking
         }
 
         public Result result { get; private set; }
-        public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, null); }
@@ -58,7 +53,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
             Interlocked.Increment(ref pending);
             Task.Run(Fetch).ContinueWith(_ => finished.Enqueue(op));
             return op;
@@ -79,16 +74,13 @@ namespace UnityEngine.Networking
                 if (form != null) request.Content = new FormUrlEncodedContent(form.fields);
                 using (HttpResponseMessage response = await client.SendAsync(request))
                 {
-                    responseCode = (long)response.StatusCode;
                     downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
                     result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                    if (result != Result.Success) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 result = Result.ConnectionError;
-                error = e.Message;
             }
         }
 

@@ -156,8 +156,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleGroup m_Group;
 
-        public ToggleGroup group { get { return m_Group; } set { m_Group = value; } }
-
         /// <summary>In a group, switching on turns the others off first, and the last one on stays on unless the group allows none.</summary>
         public bool isOn
         {
