@@ -291,11 +291,11 @@ namespace Pritaza
 
             while (cur < max_time)
             {
-                float frac = NoticeHelper.GetFraction(cur, max_time, NoticeHelper.InterpolateFuntion.ExpoOut);
-
                 cur += Time.deltaTime;
 
                 if (cur > max_time) cur = max_time;
+
+                float frac = NoticeHelper.GetFraction(cur, max_time, NoticeHelper.InterpolateFuntion.ExpoOut);
 
                 float pos = Mathf.Lerp(position, target, frac);
 

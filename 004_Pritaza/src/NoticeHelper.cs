@@ -29,8 +29,8 @@ namespace Pritaza
                     v = cur / time;
                     break;
                 case InterpolateFuntion.ExpoOut:
-                    // At cur equal to time this gives 1 - 2^-10, about 0.999, not exactly 1.
-                    v = (1 - Mathf.Pow(2, -10 * cur / time));
+                    // Exactly 1 at cur equal to time, where the curve alone would give 1 - 2^-10.
+                    v = cur >= time ? 1 : (1 - Mathf.Pow(2, -10 * cur / time));
                     break;
                 case InterpolateFuntion.SquareIn:
                     v = Mathf.Pow(cur / time, 2);

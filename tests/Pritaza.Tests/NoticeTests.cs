@@ -66,6 +66,11 @@ namespace Pritaza.Tests
                 .Select(p => Math.Abs(p.anchoredPosition.x) < 10 ? "[" + p.name.Split('#')[0] + "]" : p.name.Split('#')[0]));
         }
 
+        static float[] Positions()
+        {
+            return Player.Find("Rect").GetComponentsInChildren<Image>().Select(i => (float)Math.Round(((RectTransform)i.transform).anchoredPosition.x, 2)).OrderBy(x => x).ToArray();
+        }
+
         static string Middle() { return Pages().Split('[', ']')[1]; }
 
         static string Dots() { return string.Concat(new[] { "0", "1", "2" }.Select(d => Player.Find("DotRoot/" + d).GetComponent<Toggle>().isOn ? "x" : "-")); }
@@ -123,6 +128,20 @@ namespace Pritaza.Tests
             Player.Wait(3);
             Assert.Equal("c", Middle());
             Assert.Equal("--x", Dots());
+        }
+
+        [Fact]
+        public void Each_release_lands_the_pages_exactly_one_width_apart()
+        {
+            SetUp();
+            Show("th");
+            float width = ((RectTransform)Player.Find("Rect").transform).rect.width;
+            Player.Drag("ControlSlider", -5);
+            Player.Wait(1);
+            Assert.Equal(new[] { -width, 0, width }, Positions());
+            Player.Drag("ControlSlider", -300);
+            Player.Wait(3);
+            Assert.Equal(new[] { -2 * width, -width, 0 }, Positions());
         }
 
         [Fact]
