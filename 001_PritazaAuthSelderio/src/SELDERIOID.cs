@@ -115,17 +115,17 @@ public class SELDERIOID : MonoBehaviour
 
     /// <summary>
     /// A second instance destroys itself so Instance keeps pointing at the first; the input actions
-    /// are only wired for the surviving one.
+    /// are only wired for the surviving one, and enabled again each time it is re-enabled.
     /// </summary>
     private void OnEnable()
     {
-        if (Instance != null)
+        if (Instance != null && Instance != this)
         {
             Destroy(gameObject);
             return;
         }
         Instance = this;
-        PlayerInput = gameObject.AddComponent<PlayerInput>();
+        if (PlayerInput == null) PlayerInput = gameObject.AddComponent<PlayerInput>();
         // The asset must exist under a Resources folder with this exact name, or actions is null
         // and the Enable call below throws.
         PlayerInput.actions = Resources.Load<InputActionAsset>("SelderioIdInputAction");

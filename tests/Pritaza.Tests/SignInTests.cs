@@ -169,6 +169,21 @@ namespace Pritaza.Tests
         }
 
         [Fact]
+        public void The_overlay_hidden_and_shown_again_stays_and_answers_keys()
+        {
+            Login();
+            GameObject overlay = SELDERIOID.GetInstance().gameObject;
+            overlay.SetActive(false);
+            overlay.SetActive(true);
+            Player.Settle();
+            Assert.True(IsOpen("LoginWithOTPMenu"));
+            Player.Key("escape");
+            Player.Settle();
+            Assert.True(OverlayGone());
+            Assert.Equal("cancel", Assert.Single(results).status);
+        }
+
+        [Fact]
         public void Back_and_Escape_on_the_register_menus_return_to_the_code_login()
         {
             SELDERIOID.Register("test", results.Add);
