@@ -103,9 +103,9 @@ public class LoginWithOTP : MonoBehaviour
             LoginButton.interactable = Helper.IsValidatedMail(EmailField.text) && value.Length == 4 && !String.IsNullOrEmpty(SELDERIOID.LoginrequestId);
         });
 
-        // Uppercases input and rejects characters after the fourth; this handler is added with +=
-        // and not removed, so it accumulates on each Setup.
-        OTPField.onValidateInput += (string s, int i, char c) => {
+        // Uppercases input and rejects characters after the fourth; assigned, not added, so each
+        // Setup replaces it.
+        OTPField.onValidateInput = (string s, int i, char c) => {
             if(s.Length < 4)
                 return System.Char.ToUpper(c);
             // Returning '\0' tells InputField to drop the typed character.
@@ -113,9 +113,10 @@ public class LoginWithOTP : MonoBehaviour
         };
 
         // The email is trimmed and lowercased when editing ends, before it's sent with a request.
+        EmailField.onEndEdit.RemoveAllListeners();
         EmailField.onEndEdit.AddListener(delegate {
             EmailField.text = EmailField.text.Trim();
-            EmailField.text = EmailField.text.ToLower();
+            EmailField.text = EmailField.text.ToLowerInvariant();
         });
 
         //login password button

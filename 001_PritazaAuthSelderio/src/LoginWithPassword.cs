@@ -99,12 +99,12 @@ namespace Pritaza.Auth.Selderio
              {
                  Helper.ToggleShowPassword(val, passwordField);
              });
-            // This listener is added without first clearing the old ones, so every Open adds one
-            // more trim-and-lowercase handler.
+            // Cleared first like the others, so every Open keeps one trim-and-lowercase handler.
+            EmailField.onEndEdit.RemoveAllListeners();
             EmailField.onEndEdit.AddListener((string val) =>
             {
                 EmailField.text = EmailField.text.Trim();
-                EmailField.text = EmailField.text.ToLower();
+                EmailField.text = EmailField.text.ToLowerInvariant();
             });
             LoginwithOTPBtn.onClick.RemoveAllListeners();
             LoginwithOTPBtn.onClick.AddListener(() =>

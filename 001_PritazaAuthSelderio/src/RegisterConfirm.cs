@@ -86,10 +86,9 @@ namespace Pritaza.Auth.Selderio
                 Destroy(SELDERIOID.GetInstance().gameObject);
             });
             ConfirmButton.interactable = false;
-            // Added with += and never removed, so a new validator piles up on each Setup. Each one
-            // truncates to 4 characters and uppercases the input. Returning '\0' rejects the typed
-            // character.
-            OTPField.onValidateInput += (s, i, c) =>
+            // Assigned, not added, so each Setup replaces the validator. It truncates to 4
+            // characters and uppercases the input. Returning '\0' rejects the typed character.
+            OTPField.onValidateInput = (s, i, c) =>
               {
                   if (s.Length >= 4)
                   {
@@ -357,7 +356,8 @@ namespace Pritaza.Auth.Selderio
         public void DoCountDownOTP()
         {
             // Counts down from 30 seconds, calling DisplayCDOTPBtn with the remaining seconds on
-            // each tick.
+            // each tick; any earlier countdown is stopped first, so only one updates the button.
+            StopAllCoroutines();
             StartCoroutine(SELDERIOID.GetInstance().OTPBtnCountDown(i => { DisplayCDOTPBtn(i); }, 30));
         }
     }

@@ -99,11 +99,11 @@ namespace Pritaza.Auth.Selderio
                GetOTPButton.interactable = Helper.IsValidatedMail(value);
             });
 
-            // Added on every Setup without clearing; repeated trim and lower-case calls are
-            // harmless.
+            // Cleared first, so every Setup keeps one trim and lower-case handler.
+            EmailField.onEndEdit.RemoveAllListeners();
             EmailField.onEndEdit.AddListener((string val)=>{
                 EmailField.text = EmailField.text.Trim();
-                EmailField.text = EmailField.text.ToLower();
+                EmailField.text = EmailField.text.ToLowerInvariant();
             });
 
             Title.text = SELDERIOID.CurrentMessage.SignUpWithSelderio;

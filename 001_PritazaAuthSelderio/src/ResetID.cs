@@ -61,11 +61,11 @@ namespace Pritaza.Auth.Selderio
             EmailField.onValueChanged.AddListener((string value)=>{
                 GetotpButton.interactable = Helper.IsValidatedMail(value);
             });
-            // Not cleared first, so every Setup adds one more end-edit listener; they only trim
-            // and lower-case, so repeats change nothing.
+            // Cleared first, so every Setup keeps one end-edit listener that trims and lower-cases.
+            EmailField.onEndEdit.RemoveAllListeners();
             EmailField.onEndEdit.AddListener((string val)=>{
                 EmailField.text = EmailField.text.Trim();
-                EmailField.text = EmailField.text.ToLower();
+                EmailField.text = EmailField.text.ToLowerInvariant();
             });
 
             Title.text = SELDERIOID.CurrentMessage.ResetText;

@@ -78,9 +78,8 @@ namespace Pritaza.Auth.Selderio
 
             ConfirmButton.interactable = false;
 
-            // Uses += with no removal, so each Setup adds another validator; all return the same
-            // character, so stacked copies agree.
-            OTPField.onValidateInput += delegate(string s, int i, char c){
+            // Assigned, not added, so each Setup replaces the validator instead of stacking another.
+            OTPField.onValidateInput = delegate(string s, int i, char c){
                 // Caps the code at four characters and upper-cases each one; returning '\0'
                 // rejects the key. Example: typing "ab12c" leaves "AB12".
                 if(s.Length < 4)
@@ -343,8 +342,9 @@ namespace Pritaza.Auth.Selderio
         }
         public void DoCountDownOTP()
         {
-            // Each call starts a new coroutine; Back stops them all, but a resend during a running
-            // countdown would leave two updating the button.
+            // Stops any earlier countdown first, so a reopened screen or a resend leaves only one
+            // updating the button.
+            StopAllCoroutines();
             StartCoroutine(SELDERIOID.GetInstance().OTPBtnCountDown((int remain)=>{
                 DisplayCDOTPBtn(remain);
             }, 30f));

@@ -73,8 +73,10 @@ namespace Pritaza.Auth.Selderio
             if (!string.IsNullOrEmpty(desc)) { Desc.text = desc; }
             if (!string.IsNullOrEmpty(btnText)) { BtnText.text = btnText; }
 
-            // Subscribed on every Open and removed only in Close; opening twice without closing
-            // adds a second handler, and one Close then leaves one behind.
+            // Removed before being added, so opening twice without closing still leaves one
+            // handler each for Close to remove.
+            SELDERIOID.GetInstance().PlayerInput.actions.FindAction("Cancel").performed -= CancelPerformed;
+            SELDERIOID.GetInstance().PlayerInput.actions.FindAction("Submit").performed -= SubmitPerformed;
             SELDERIOID.GetInstance().PlayerInput.actions.FindAction("Cancel").performed += CancelPerformed;
             SELDERIOID.GetInstance().PlayerInput.actions.FindAction("Submit").performed += SubmitPerformed;
         }
