@@ -18,7 +18,7 @@ namespace Pritaza
 
         /// <summary>
         /// Maps elapsed cur out of time to an eased fraction that is 0 at the start. A time of zero
-        /// divides by zero.
+        /// divides by zero (ExpoOut gives 1).
         /// </summary>
         public static float GetFraction(float cur, float time, InterpolateFuntion easetype)
         {
