@@ -56,7 +56,7 @@ static class Program
         return new Tween.OnComplete { callback = "TweenDone", callback_params = new Hashtable { ["call"] = string.Join(" ", w) }, target = Player.Find("TweenLog") };
     }
 
-    // 002: Cube moves and scales, Panel fades, Music changes volume and pitch; TweenLog prints each oncomplete.
+    // Pritaza.Tween: Cube moves and scales, Panel fades, Music changes volume and pitch; TweenLog prints each oncomplete.
     static void AddTweens(Transform canvas)
     {
         Make("Cube", canvas);
@@ -86,14 +86,14 @@ static class Program
         };
     }
 
-    // 003: the URL or mail goes to Application.OpenURL, which prints it.
+    // Pritaza.OpenUrl: the URL or mail goes to Application.OpenURL, which prints it.
     static void AddOpenUrl()
     {
         commands["open"] = w => OpenUrlExtension.OpenUrl(w[1]);
         commands["mailto"] = w => OpenUrlExtension.SendEmail(w[1], w[2], string.Join(" ", w.Skip(3)));
     }
 
-    // 005: a Button, a Slider and a Toggle published through PubSub values into Texts.
+    // Pritaza.PubSub: a Button, a Slider and a Toggle published through PubSub values into Texts.
     static void AddPubSub(Transform canvas)
     {
         PubSubValue<int> clicks = new PubSubValue<int>(0);
@@ -111,7 +111,7 @@ static class Program
         mute.Subscribe(on => muteText.text = on ? "muted" : "sound on");
     }
 
-    // 001: the sign-in server stand-in listens at API.BaseUrl and knows app id "test"; its mail is printed.
+    // Pritaza.Auth.Selderio: the sign-in server stand-in listens at API.BaseUrl and knows app id "test"; its mail is printed.
     static void AddSignIn()
     {
         SignInServer server = new SignInServer(API.BaseUrl, new[] { "test" });
@@ -136,7 +136,7 @@ static class Program
         };
     }
 
-    // 004: a notice list from a path or URL, then its pop-up for a locale; NoticeReady's count is printed.
+    // Pritaza.Notice: a notice list from a path or URL, then its pop-up for a locale; NoticeReady's count is printed.
     static void AddNotices()
     {
         Notice.Notify.NoticeReady.Subscribe(count => Console.WriteLine("NoticeReady: " + count));

@@ -1,7 +1,8 @@
-// Stand-in for the sign-in service that 001's API talks to: an HttpListener at a loopback prefix
-// with in-memory accounts and pending code requests. Each code request makes a 4-character code and a
-// request id and "mails" the code by writing it to the log; LastCode lets a test read it. Answers are
-// JSON {status, requestId, accessToken, expiresIn} with the statuses 001's menus handle.
+// Stand-in for the sign-in service that Pritaza.Auth.Selderio's API talks to: an HttpListener at a
+// loopback prefix with in-memory accounts and pending code requests. Each code request makes a
+// 4-character code and a request id and "mails" the code by writing it to the log; LastCode lets a
+// test read it. Answers are JSON {status, requestId, accessToken, expiresIn} with the statuses
+// Pritaza.Auth.Selderio's menus handle.
 using System;
 using System.Collections.Generic;
 using System.IO;

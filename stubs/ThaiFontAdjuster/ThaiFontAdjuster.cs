@@ -1,9 +1,9 @@
-// Stand-in for the outside ThaiFontAdjuster script, written from 001's calls (UIText passes every
-// text through Adjust). Fonts without Thai shaping draw marks at fixed places, so marks that would
-// collide are moved to the shifted glyphs such fonts carry in the private use area (U+F700-U+F71A):
-// an upper vowel or tone mark above a tall consonant moves left, a tone mark with no upper vowel under
-// it moves down, and a lower vowel under a consonant with a tail moves down (or the tail is dropped).
-// Text with nothing to move, and text already adjusted, comes back unchanged.
+// Stand-in for the outside ThaiFontAdjuster script, written from Pritaza.Auth.Selderio's calls (UIText
+// passes every text through Adjust). Fonts without Thai shaping draw marks at fixed places, so marks
+// that would collide are moved to the shifted glyphs such fonts carry in the private use area
+// (U+F700-U+F71A): an upper vowel or tone mark above a tall consonant moves left, a tone mark with no
+// upper vowel under it moves down, and a lower vowel under a consonant with a tail moves down (or the
+// tail is dropped). Text with nothing to move, and text already adjusted, comes back unchanged.
 using System.Text;
 
 public static class ThaiFontAdjuster

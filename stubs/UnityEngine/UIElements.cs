@@ -5,8 +5,8 @@ namespace UnityEngine.UIElements
     public class PanelSettings : ScriptableObject { }
 }
 
-// Imported by 001's Message.cs, which uses nothing from it. A namespace reaches other assemblies only
-// through a type in it, so it holds one empty internal class.
+// Imported by Pritaza.Auth.Selderio's Message.cs, which uses nothing from it. A namespace reaches
+// other assemblies only through a type in it, so it holds one empty internal class.
 namespace UnityEngine.SceneManagement
 {
     internal static class Imported { }

@@ -1,9 +1,9 @@
-// Stand-in for the outside iTween script, written from the calls 002's Tween makes. Each call adds
-// an iTween component to the target that, frame by frame, takes its position, localScale, the alpha
-// of its Graphics or its AudioSource's volume and pitch from the current value to the given one (the
-// From calls set the given value first and go back), then sends "oncomplete" by SendMessage.
-// Arguments read: "time" or "speed", "delay", "easetype" (linear, easeOutExpo; another name is
-// linear), "path", "onupdate", "oncomplete", "oncompleteparams", "oncompletetarget".
+// Stand-in for the outside iTween script, written from the calls Pritaza.Tween's Tween makes. Each
+// call adds an iTween component to the target that, frame by frame, takes its position, localScale,
+// the alpha of its Graphics or its AudioSource's volume and pitch from the current value to the
+// given one (the From calls set the given value first and go back), then sends "oncomplete" by
+// SendMessage. Arguments read: "time" or "speed", "delay", "easetype" (linear, easeOutExpo; another
+// name is linear), "path", "onupdate", "oncomplete", "oncompleteparams", "oncompletetarget".
 using System;
 using System.Collections;
 using System.Collections.Generic;
