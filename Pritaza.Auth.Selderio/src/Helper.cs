@@ -17,9 +17,8 @@ public class Helper : MonoBehaviour
 
     public static void ClearInputField(InputField inputfield)
     {
-        Selectable currentField = inputfield;
         // Selecting the field first keeps keyboard focus on it while its text is cleared.
-        currentField.Select();
+        inputfield.Select();
         inputfield.text = string.Empty;
     }
 
@@ -121,8 +120,7 @@ public class Helper : MonoBehaviour
 
     public static void selectInputfield(GameObject currentui, InputField field)
     {
-        Selectable currentField = field;
-        currentField.Select();
+        field.Select();
         field.ActivateInputField();
     }
 
@@ -146,9 +144,9 @@ public class Helper : MonoBehaviour
 
         try
         {
-            // Only parseability by MailAddress is checked; the value is otherwise unused, and
-            // display-name forms may be accepted too.
-            System.Net.Mail.MailAddress addr = new System.Net.Mail.MailAddress(mail);
+            // Only parseability by MailAddress is checked, and display-name forms may be accepted
+            // too.
+            new System.Net.Mail.MailAddress(mail);
             return true;
         }
         catch (System.FormatException)
